@@ -19,8 +19,6 @@ using Microsoft.WindowsCE.Forms;
 using Microsoft.Win32;
 using System.IO;
 
-using Microsoft.WindowsMobile.Status;
-
 
 namespace ActiveBackWall
 {
@@ -275,8 +273,8 @@ namespace ActiveBackWall
 			// 起動中カーソルを表示しません。
 			Cursor.Current = Cursors.Default;
 
-			strCurrentDir = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
-			strbmpPath = System.IO.Path.Combine(strCurrentDir, "env\\bmp");
+			strCurrentDir = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+			strbmpPath = System.IO.Path.Combine(strCurrentDir, "env", "bmp");
 			if (NativeWindowClass.IsVGA())
 			{
 				strbmpPath = System.IO.Path.Combine(strbmpPath, "VGA");
@@ -366,6 +364,7 @@ namespace ActiveBackWall
 				// ディレイ時間.
 				//-
 				m_nWaitNetworkTime = OptionIni.GetInt("OPTION", "WAITLANCONNECTTIME", 0);
+				coverForm.WaitNetworkTime = m_nWaitNetworkTime;
 
                 //---------------------------------------------
                 // フォームに張り込む画像.
