@@ -20,7 +20,7 @@ namespace JobLoader
             {
                 try
                 {
-                    Microsoft.Win32.RegistryKey OperatorRegistry = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\CASIO\\ActiveSecurity");
+                    Microsoft.Win32.RegistryKey OperatorRegistry = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\DORDARIO\\ActiveSecurity");
                     // A missing key makes OperatorRegistry null and the call below throws, so the
                     // catch returns an empty string.
                     string strOperator = (String)OperatorRegistry.GetValue("username");
