@@ -28,7 +28,7 @@ namespace Microsoft.WindowsCE.Forms
         }
     }
 
-    public class MessageWindow : IDisposable
+    public class MessageWindow
     {
         private HiddenWindow m_window;
 
@@ -46,11 +46,6 @@ namespace Microsoft.WindowsCE.Forms
         protected virtual void WndProc(ref Message m)
         {
             m_window.DefaultWndProc(ref m);
-        }
-
-        public void Dispose()
-        {
-            m_window.Dispose();
         }
 
         //******************************************

@@ -27,7 +27,7 @@ namespace ActiveBackWall.Tests
     {
         protected const string LAP_KEY = @"Comm\Security\LASSD\LAP";
         protected const string SECURITY_KEY = @"SOFTWARE\DORDARIO\ActiveSecurity";
-        protected const string BASE_INI = "[Version]\nVER=1.00\n[OPTION]\nKEYINTERVAL=300\n";
+        protected const string BASE_INI = "[Version]\nVER=1.00\n[OPTION]\nKEYINTERVAL=600\n";
 
         private static readonly string s_strIni = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ENV", "INI", "Option.ini");
         private static readonly string s_strShippedIni = File.ReadAllText(s_strIni);

@@ -32,10 +32,10 @@ namespace ActiveBackWall.Tests
                 string strOutput = ChildOutput(delegate
                 {
                     Post(NativeWindowClass.WM_HOTKEY, MENU_KEY, 0);
-                    Pump(100);
+                    Pump(250);
                     Post(WM_KEYDOWN, '1', 0);
-                    Pump(100);
-                    Post(WM_KEYDOWN, '2', 0);						// 400 ms after the menu key: the interval is 300
+                    Pump(250);
+                    Post(WM_KEYDOWN, '2', 0);						// 700 ms after the menu key: the interval is 600
                 }, "ActiveMenu", 3000);
                 Assert.Equal("12", Lap("MenuCommand"));
                 Assert.Contains("ActiveMenu: started, menu command \"12\"", strOutput);
