@@ -77,7 +77,7 @@ namespace ActiveMenu
         // A message reaches its window through the installed procedure;
         // a key-down of a hotkey reaches the hotkey's window as WM_HOTKEY.
         //-
-        private static int Deliver(IntPtr hWnd, uint Msg, uint wParam, int lParam)
+        public static int SendMessage(IntPtr hWnd, uint Msg, uint wParam, int lParam)
         {
             KeyValuePair<IntPtr, int> hotKey;
             if (Msg == WM_KEYDOWN && m_hotKeys.TryGetValue((int)wParam, out hotKey))
@@ -99,11 +99,6 @@ namespace ActiveMenu
             return CallWindowProc(proc, hWnd, Msg, wParam, lParam);
         }
 
-        public static int SendMessage(IntPtr hWnd, uint Msg, uint wParam, int lParam)
-        {
-            return Deliver(hWnd, Msg, wParam, lParam);
-        }
-
         public static bool PostMessage(IntPtr hWnd, uint Msg, uint wParam, int lParam)
         {
             Control control = Control.FromHandle(hWnd);
@@ -111,7 +106,7 @@ namespace ActiveMenu
             {
                 return false;
             }
-            control.BeginInvoke(new MethodInvoker(delegate { Deliver(hWnd, Msg, wParam, lParam); }));
+            control.BeginInvoke(new MethodInvoker(delegate { SendMessage(hWnd, Msg, wParam, lParam); }));
             return true;
         }
 
@@ -126,7 +121,7 @@ namespace ActiveMenu
                 {
                     return false;
                 }
-                Deliver(m.HWnd, WM_KEYDOWN, (uint)m.WParam.ToInt32(), 0);
+                SendMessage(m.HWnd, WM_KEYDOWN, (uint)m.WParam.ToInt32(), 0);
                 return true;
             }
         }
