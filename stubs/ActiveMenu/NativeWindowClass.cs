@@ -191,25 +191,23 @@ namespace ActiveMenu
 
         public static bool ShowWindow(IntPtr hWnd, int nCmdShow)
         {
-            return EnableOrShow(hWnd, nCmdShow != SW_HIDE, false);
+            Control control = Control.FromHandle(hWnd);
+            if (control == null)
+            {
+                return false;
+            }
+            control.Visible = nCmdShow != SW_HIDE;
+            return true;
         }
 
         public static bool EnableWindow(IntPtr hWnd, bool bEnable)
-        {
-            return EnableOrShow(hWnd, bEnable, true);
-        }
-
-        private static bool EnableOrShow(IntPtr hWnd, bool bOn, bool bEnable)
         {
             Control control = Control.FromHandle(hWnd);
             if (control == null)
             {
                 return false;
             }
-            if (bEnable)
-                control.Enabled = bOn;
-            else
-                control.Visible = bOn;
+            control.Enabled = bEnable;
             return true;
         }
 
