@@ -1,8 +1,9 @@
 //*****************************************************************
 // Part of the ActiveMenu stand-in: the calls that the suite makes to
 // the operating system and the key driver. On this platform the
-// windows are Windows Forms windows of this process; the shared state
-// stays in the registry under HKLM\Comm\Security\LASSD\LAP.
+// windows are Windows Forms windows of this process, and the other
+// programs' park windows (ParkWindowClass); the shared state stays in
+// the registry under HKLM\Comm\Security\LASSD\LAP.
 //*****************************************************************
 using System;
 using System.Collections.Generic;
@@ -101,6 +102,10 @@ namespace ActiveMenu
 
         public static bool PostMessage(IntPtr hWnd, uint Msg, uint wParam, int lParam)
         {
+            if (hWnd.ToInt64() < 0)
+            {
+                return ParkWindowClass.Post(hWnd, Msg, wParam, lParam);
+            }
             Control control = Control.FromHandle(hWnd);
             if (control == null)
             {
@@ -224,16 +229,15 @@ namespace ActiveMenu
             return IntPtr.Zero;
         }
 
-        // The windows of the suite's other programs are in other processes, which can't be
-        // reached on this platform.
+        // The windows of the suite's other programs: the park window of the running program.
         public static IntPtr FindWindowMessageWnd(string strName)
         {
-            return IntPtr.Zero;
+            return ParkWindowClass.Find(strName);
         }
 
         public static IntPtr FindWindowBaseWnd(string strName)
         {
-            return IntPtr.Zero;
+            return ParkWindowClass.Find(strName);
         }
 
         public static IntPtr GetParent(IntPtr hWnd)

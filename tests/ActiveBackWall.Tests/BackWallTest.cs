@@ -54,6 +54,7 @@ namespace ActiveBackWall.Tests
                     m_form.Dispose();
                     m_cover.Dispose();
                 }
+                Assert.True(PumpUntil(CloseStandIns, 10000), "a stand-in program did not end");
             });
             File.WriteAllText(s_strIni, s_strShippedIni);
             ClearRegistry();
@@ -214,6 +215,46 @@ namespace ActiveBackWall.Tests
                 close(nStdout);
                 File.Delete(strFile);
             }
+        }
+
+        //******************************************
+        // The suite's stand-in programs that a test started: each runs
+        // until WM_CLOSE reaches its park window.
+        //-
+        protected static IntPtr FindStandIn(string strExe)
+        {
+            return NativeWindowClass.FindWindowMessageWnd("#NETCF_AGL_PARK_" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, strExe));
+        }
+
+        protected static void WaitForStandIn(string strExe)
+        {
+            Assert.True(PumpUntil(delegate { return FindStandIn(strExe) != IntPtr.Zero; }, 5000), strExe + " did not start");
+        }
+
+        // Asks those that run to close; true once no child process of this one is left.
+        protected static bool CloseStandIns()
+        {
+            foreach (string strExe in new string[] { "ActiveMenu.exe", "ActiveTaskManager.exe" })
+            {
+                if (FindStandIn(strExe) != IntPtr.Zero)
+                    NativeWindowClass.PostMessage(FindStandIn(strExe), NativeWindowClass.WM_CLOSE, 0, 0);
+            }
+            string strPid = Process.GetCurrentProcess().Id.ToString();
+            foreach (string strDir in Directory.GetDirectories("/proc"))
+            {
+                if (char.IsDigit(Path.GetFileName(strDir)[0]) == false)
+                    continue;
+                try
+                {
+                    string[] stat = File.ReadAllText(strDir + "/stat").Split(')')[1].Split(' ');	// " state ppid ..."
+                    if (stat[2] == strPid && stat[1] != "Z")
+                        return false;
+                }
+                catch (IOException)
+                {
+                }
+            }
+            return true;
         }
 
         //******************************************

@@ -13,13 +13,19 @@ namespace ActiveBackWall.Tests
         private const uint WM_KEYDOWN = 0x0100;
 
         [Fact]
-        public void MenuKeyAloneOpensTheMenu()
+        public void MenuKeyAloneStartsTheMenuThenAsksTheRunningMenuForMenu0()
         {
             OnUi(delegate
             {
                 Start(BASE_INI);
-                string strOutput = ChildOutput(delegate { Post(NativeWindowClass.WM_HOTKEY, MENU_KEY, 0); }, "ActiveMenu", 3000);
+                string strOutput = ChildOutput(delegate
+                {
+                    Post(NativeWindowClass.WM_HOTKEY, MENU_KEY, 0);
+                    WaitForStandIn("ActiveMenu.exe");
+                    Post(NativeWindowClass.WM_HOTKEY, MENU_KEY, 0);
+                }, "ActiveMenu: menu 0", 3000);
                 Assert.Contains("ActiveMenu: started, menu command \"\"", strOutput);
+                Assert.Contains("ActiveMenu: menu 0", strOutput);
             });
         }
 
@@ -36,25 +42,33 @@ namespace ActiveBackWall.Tests
                     Post(WM_KEYDOWN, '1', 0);
                     Pump(250);
                     Post(WM_KEYDOWN, '2', 0);						// 700 ms after the menu key: the interval is 600
-                }, "ActiveMenu", 3000);
-                Assert.Equal("12", Lap("MenuCommand"));
+                    WaitForStandIn("ActiveMenu.exe");
+                    Assert.Equal("12", Lap("MenuCommand"));
+
+                    Post(NativeWindowClass.WM_HOTKEY, MENU_KEY, 0);
+                    Post(WM_KEYDOWN, '3', 0);
+                }, "ActiveMenu: menu 2", 3000);
                 Assert.Contains("ActiveMenu: started, menu command \"12\"", strOutput);
+                Assert.Contains("ActiveMenu: menu 2, menu command \"3\"", strOutput);
             });
         }
 
         [Fact]
-        public void MenuKeyTwiceWithTaskManagerEndsTheCapture()
+        public void MenuKeyTwiceWithTaskManagerShowsTheTaskManager()
         {
             OnUi(delegate
             {
-                Start(BASE_INI + "TASKMANAGER=1\n");
                 string strOutput = ChildOutput(delegate
                 {
+                    Start(BASE_INI + "TASKMANAGER=1\n");
+                    WaitForStandIn("ActiveTaskManager.exe");
                     Post(NativeWindowClass.WM_HOTKEY, MENU_KEY, 0);
                     Assert.Equal(1, Lap("KeyInputFlag"));
                     Post(NativeWindowClass.WM_HOTKEY, MENU_KEY, 0);
-                }, "ActiveMenu", 1000);
+                    Pump(1000);											// past the interval: no menu
+                }, "ActiveTaskManager: shown", 3000);
                 Assert.Equal(0, Lap("KeyInputFlag"));
+                Assert.Contains("ActiveTaskManager: shown", strOutput);
                 Assert.DoesNotContain("ActiveMenu", strOutput);
             });
         }
@@ -71,20 +85,28 @@ namespace ActiveBackWall.Tests
         }
 
         [Fact]
-        public void TenTapsInTheBottomLeftCornerCloseTheProgram()
+        public void TenTapsInTheBottomLeftCornerCloseTheMenuTheTaskManagerAndTheProgram()
         {
             OnUi(delegate
             {
-                Start(BASE_INI);
-                int nVirtualOff = Count("virtual-off mode 0");
-                for (int i = 0; i < 9; i++)
+                string strOutput = ChildOutput(delegate
                 {
+                    Start(BASE_INI + "TASKMANAGER=1\nLaunchMenu=1\n");
+                    WaitForStandIn("ActiveMenu.exe");
+                    WaitForStandIn("ActiveTaskManager.exe");
+                    int nVirtualOff = Count("virtual-off mode 0");
+                    for (int i = 0; i < 9; i++)
+                    {
+                        Tap(5, m_form.ClientSize.Height - 5);
+                    }
+                    Assert.False(m_form.IsDisposed);
                     Tap(5, m_form.ClientSize.Height - 5);
-                }
-                Assert.False(m_form.IsDisposed);
-                Tap(5, m_form.ClientSize.Height - 5);
-                Assert.True(m_form.IsDisposed);
-                Assert.Equal(nVirtualOff + 1, Count("virtual-off mode 0"));
+                    Assert.True(m_form.IsDisposed);
+                    Assert.Equal(nVirtualOff + 1, Count("virtual-off mode 0"));
+                    Assert.True(PumpUntil(delegate { return FindStandIn("ActiveMenu.exe") == IntPtr.Zero && FindStandIn("ActiveTaskManager.exe") == IntPtr.Zero; }, 3000));
+                }, "closed", 0);
+                Assert.Contains("ActiveMenu: closed", strOutput);
+                Assert.Contains("ActiveTaskManager: closed", strOutput);
             });
         }
 

@@ -45,6 +45,28 @@ namespace ActiveBackWall.Tests
         }
 
         [Fact]
+        public void MenuStageFindsTheRunningMenuAndAsksItForMenu0()
+        {
+            OnUi(delegate
+            {
+                string strOutput = ChildOutput(delegate
+                {
+                    Start(BASE_INI + "LaunchMenu=1\n");
+                    WaitForStandIn("ActiveMenu.exe");
+                    Assert.Contains("MENU/INITEND", m_stages);
+
+                    // The back wall started again while the menu runs.
+                    m_form.Dispose();
+                    m_cover.Dispose();
+                    m_stages.Clear();
+                    Start(BASE_INI + "LaunchMenu=1\n");
+                }, "ActiveMenu: menu 0", 3000);
+                Assert.Contains("MENU/EXISTED", m_stages);
+                Assert.Contains("ActiveMenu: menu 0", strOutput);
+            });
+        }
+
+        [Fact]
         public void NetworkWaitTimesOutWithNoNetwork()
         {
             OnUi(delegate
