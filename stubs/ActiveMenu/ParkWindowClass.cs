@@ -32,9 +32,10 @@ namespace ActiveMenu
         public static IntPtr Find(string strName)
         {
             RegistryKey key = Registry.LocalMachine.OpenSubKey(KeyOf(strName));
-            string strValue = key == null ? null : key.GetValue(strName) as string;			// "pid port"
-            if (key != null)
-                key.Close();
+            if (key == null)
+                return IntPtr.Zero;
+            string strValue = key.GetValue(strName) as string;			// "pid port"
+            key.Close();
             if (strValue == null)
                 return IntPtr.Zero;
 

@@ -236,8 +236,9 @@ namespace ActiveBackWall.Tests
         {
             foreach (string strExe in new string[] { "ActiveMenu.exe", "ActiveTaskManager.exe" })
             {
-                if (FindStandIn(strExe) != IntPtr.Zero)
-                    NativeWindowClass.PostMessage(FindStandIn(strExe), NativeWindowClass.WM_CLOSE, 0, 0);
+                IntPtr hWnd = FindStandIn(strExe);
+                if (hWnd != IntPtr.Zero)
+                    NativeWindowClass.PostMessage(hWnd, NativeWindowClass.WM_CLOSE, 0, 0);
             }
             string strPid = Process.GetCurrentProcess().Id.ToString();
             foreach (string strDir in Directory.GetDirectories("/proc"))
