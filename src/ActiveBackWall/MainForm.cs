@@ -775,9 +775,13 @@ namespace ActiveBackWall
 
             //------------------------------------------
             // ちょっと情けないけどここに再度処理をいれてみる.
-			wndProc		= new WndProcDelegate(this.WndProc);
-			wndProcPtr	= Marshal.GetFunctionPointerForDelegate(wndProc);
-			oldWndProc	= NativeWindowClass.SetWindowLong(this.Handle, NativeWindowClass.GWL_WNDPROC, wndProcPtr);
+			// The constructor's hook is installed again. Where it is still in place, the procedure
+			// returned is the hook itself, and the one before it is kept.
+			IntPtr prevWndProc = NativeWindowClass.SetWindowLong(this.Handle, NativeWindowClass.GWL_WNDPROC, wndProcPtr);
+			if (prevWndProc != wndProcPtr)
+			{
+				oldWndProc = prevWndProc;
+			}
 
 			// The menu hotkey uses a different key code on Windows Mobile than on plain CE.
 			// HOTKEY_MENUID is the id tested in WndProc.

@@ -57,15 +57,19 @@ namespace ActiveMenu
             return m.Result.ToInt32();
         }
 
-        // On the device the framework puts its own procedure back when the form is shown, so what
-        // is replaced is always the window's own procedure.
+        // Returns the procedure that is replaced: the one installed before, or the window's own.
         public static IntPtr SetWindowLong(IntPtr hWnd, int nIndex, IntPtr dwNewLong)
         {
+            IntPtr oldProc;
+            if (m_wndProcs.TryGetValue(hWnd, out oldProc) == false)
+            {
+                oldProc = m_ownWndProcPtr;
+            }
             if (nIndex == GWL_WNDPROC)
             {
                 m_wndProcs[hWnd] = dwNewLong;
             }
-            return m_ownWndProcPtr;
+            return oldProc;
         }
 
         public static int CallWindowProc(IntPtr lpPrevWndFunc, IntPtr hWnd, uint Msg, uint wParam, int lParam)
