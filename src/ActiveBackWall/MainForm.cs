@@ -1398,7 +1398,9 @@ namespace ActiveBackWall
                                     strReg = strReg.Replace("/", "");
                                     strReg = strReg.Replace(" ", "");
 
-                                    long lRegTime = Convert.ToInt64(strReg);
+                                    // Without seconds it is filled to yyyyMMddHHmmss, the length of
+                                    // the values it is compared with.
+                                    long lRegTime = Convert.ToInt64(strReg.PadRight(14, '0'));
 
                                     //-----------------------------------------
                                     // 現在時刻文字列作成

@@ -147,12 +147,15 @@ namespace ActiveBackWall.Tests
             OnUi(delegate
             {
                 string strIni = BASE_INI + "ONEDAYRESET=" + DateTime.Now.AddHours(2).ToString("HH:mm") + "\n";
-                Start(strIni);
-                SetValue(LAP_KEY, "boottime", DateTime.Now.AddMinutes(-1).ToString("yyyy/MM/dd HH:mm:ss"));
-                Post(WM_POWER, 7, 0);
-                Assert.True(PumpUntil(delegate { return m_cover.Visible == false; }, 3000));
-                Assert.Equal(0, Count("reset"));
-                m_form.Dispose();
+                foreach (string strFormat in new string[] { "yyyy/MM/dd HH:mm:ss", "yyyy/MM/dd HH:mm" })
+                {
+                    Start(strIni);
+                    SetValue(LAP_KEY, "boottime", DateTime.Now.AddMinutes(-1).ToString(strFormat));
+                    Post(WM_POWER, 7, 0);
+                    Assert.True(PumpUntil(delegate { return m_cover.Visible == false; }, 3000));
+                    Assert.Equal(0, Count("reset"));
+                    m_form.Dispose();
+                }
 
                 Start(strIni);
                 SetValue(LAP_KEY, "boottime", DateTime.Now.AddDays(-2).ToString("yyyy/MM/dd HH:mm:ss"));
