@@ -1195,6 +1195,11 @@ namespace ActiveBackWall
                                 {
                                     timerHotkey.Enabled = false;
                                     NativeWindowClass.SetKeyInputFlag(false);
+                                    // The digits go back to the applications, as at the timer's end.
+                                    for (int nHotKeyId = HOTKEY_1ID; nHotKeyId <= HOTKEY_9ID; nHotKeyId++)
+                                    {
+                                        NativeWindowClass.UnregisterHotKey(Handle, nHotKeyId);
+                                    }
 
                                     // タスクマネージャーに起動を知らせる.
                                     string WndName = String.Format(@"#NETCF_AGL_PARK_" + System.IO.Path.Combine(strCurrentDir, "ActiveTaskManager.exe"), new object[0]);

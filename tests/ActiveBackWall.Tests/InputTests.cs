@@ -66,8 +66,11 @@ namespace ActiveBackWall.Tests
                     Assert.Equal(1, Lap("KeyInputFlag"));
                     Post(NativeWindowClass.WM_HOTKEY, MENU_KEY, 0);
                     Pump(1000);											// past the interval: no menu
+                    Post(WM_KEYDOWN, '1', 0);
+                    Pump(1000);											// the digit is no hotkey now
                 }, "ActiveTaskManager: shown", 3000);
                 Assert.Equal(0, Lap("KeyInputFlag"));
+                Assert.Null(Lap("MenuCommand"));
                 Assert.Contains("ActiveTaskManager: shown", strOutput);
                 Assert.DoesNotContain("ActiveMenu", strOutput);
             });
