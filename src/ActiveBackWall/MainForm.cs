@@ -1982,7 +1982,8 @@ namespace ActiveBackWall
 							// Only the top edge moves. The rectangle keeps the client height, and
 							// with Near alignment the text starts at this Y.
 							rect.Y = m_nvDisplayTimeY;		// Vertical location forcing
-							g.DrawString(m_strTime, m_vTimeFont, new SolidBrush(m_vTimeFontColor), rect, format);
+							using (SolidBrush brush = new SolidBrush(m_vTimeFontColor))
+								g.DrawString(m_strTime, m_vTimeFont, brush, rect, format);
 							format.Dispose();
 						}
 
@@ -1996,7 +1997,8 @@ namespace ActiveBackWall
 							format.Alignment = StringAlignment.Center;			// Horizon
 							format.LineAlignment = StringAlignment.Near;		// Vartical
 							rect.Y = m_nvDisplayDateY;		// Vertical location forcing
-							g.DrawString(m_strDate, m_vDateFont, new SolidBrush(m_vDateFontColor), rect, format);
+							using (SolidBrush brush = new SolidBrush(m_vDateFontColor))
+								g.DrawString(m_strDate, m_vDateFont, brush, rect, format);
 							format.Dispose();
 						}
 
@@ -2010,7 +2012,8 @@ namespace ActiveBackWall
 							format.Alignment = StringAlignment.Center;			// Horizon
 							format.LineAlignment = StringAlignment.Near;		// Vartical
 							rect.Y = m_nvDisplayUserNameY;		// Vertical location forcing
-							g.DrawString(m_strUserName, m_vUserNameFont, new SolidBrush(m_vUserNameFontColor), rect, format);
+							using (SolidBrush brush = new SolidBrush(m_vUserNameFontColor))
+								g.DrawString(m_strUserName, m_vUserNameFont, brush, rect, format);
 							format.Dispose();
 						}
 
@@ -2024,7 +2027,8 @@ namespace ActiveBackWall
 							format.Alignment = StringAlignment.Center;			// Horizon
 							format.LineAlignment = StringAlignment.Near;		// Vartical
 							rect.Y = m_strvActionStringY;	// Vertical location forcing
-							g.DrawString(m_strActionDisplay, m_vActionStringFont, new SolidBrush(m_vActionStringColor), rect, format);
+							using (SolidBrush brush = new SolidBrush(m_vActionStringColor))
+								g.DrawString(m_strActionDisplay, m_vActionStringFont, brush, rect, format);
 							format.Dispose();
 						}
 
@@ -2046,7 +2050,8 @@ namespace ActiveBackWall
 							format.Alignment = StringAlignment.Center;			// Horizon
 							format.LineAlignment = StringAlignment.Near;		// Vartical
 							rect.Y = m_nhDisplayTimeY;		// Vertical location forcing
-							g.DrawString(m_strTime, m_hTimeFont, new SolidBrush(m_hTimeFontColor), rect, format);
+							using (SolidBrush brush = new SolidBrush(m_hTimeFontColor))
+								g.DrawString(m_strTime, m_hTimeFont, brush, rect, format);
 							format.Dispose();
 						}
 
@@ -2060,7 +2065,8 @@ namespace ActiveBackWall
 							format.Alignment = StringAlignment.Center;			// Horizon
 							format.LineAlignment = StringAlignment.Near;		// Vartical
 							rect.Y = m_nhDisplayDateY;		// Vertical location forcing
-							g.DrawString(m_strDate, m_hDateFont, new SolidBrush(m_hDateFontColor), rect, format);
+							using (SolidBrush brush = new SolidBrush(m_hDateFontColor))
+								g.DrawString(m_strDate, m_hDateFont, brush, rect, format);
 							format.Dispose();
 						}
 
@@ -2074,7 +2080,8 @@ namespace ActiveBackWall
 							format.Alignment = StringAlignment.Center;			// Horizon
 							format.LineAlignment = StringAlignment.Near;		// Vartical
 							rect.Y = m_nhDisplayUserNameY;		// Vertical location forcing
-							g.DrawString(m_strUserName, m_hUserNameFont, new SolidBrush(m_hUserNameFontColor), rect, format);
+							using (SolidBrush brush = new SolidBrush(m_hUserNameFontColor))
+								g.DrawString(m_strUserName, m_hUserNameFont, brush, rect, format);
 							format.Dispose();
 						}
 
@@ -2088,10 +2095,12 @@ namespace ActiveBackWall
 							format.Alignment = StringAlignment.Center;			// Horizon
 							format.LineAlignment = StringAlignment.Near;		// Vartical
 							rect.Y = m_strhActionStringY;	// Vertical location forcing
-							g.DrawString(m_strActionDisplay, m_hActionStringFont, new SolidBrush(m_hActionStringColor), rect, format);
+							using (SolidBrush brush = new SolidBrush(m_hActionStringColor))
+								g.DrawString(m_strActionDisplay, m_hActionStringFont, brush, rect, format);
 							format.Dispose();
 						}
 					}
+					g.Dispose();
                     this.Refresh();
                 }
             }
