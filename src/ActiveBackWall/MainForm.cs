@@ -82,14 +82,14 @@ namespace ActiveBackWall
         private bool m_bOneDayResetEnable = false;						// 翌日リセット(ユーザーの決まりで必要らしい・・・).
         private bool m_bTouchToMenu = false;							// タッチでメニューを起動.
         private string m_strvActionStringFont = "Tahoma";				// 表示メッセージフォント
-        private int m_strvActionStringSize = 12;					// 表示メッセージ文字サイズ
-        private int m_strvActionStringY = 250;						// 表示メッセージ位置
+        private int m_nvActionStringSize = 12;					// 表示メッセージ文字サイズ
+        private int m_nvActionStringY = 250;						// 表示メッセージ位置
         private string m_strhDisplayDateFont = "Tahoma";				// 表示日付フォント
         private string m_strhDisplayTimeFont = "Tahoma";				// 表示時刻フォント
         private string m_strhDisplayUseNameFont = "Tahoma";				// 表示ユーザーフォント
         private string m_strhActionStringFont = "Tahoma";				// 表示メッセージフォント
-        private int m_strhActionStringSize = 12;					// 表示メッセージ文字サイズ
-        private int m_strhActionStringY = 250;						// 表示メッセージ位置
+        private int m_nhActionStringSize = 12;					// 表示メッセージ文字サイズ
+        private int m_nhActionStringY = 250;						// 表示メッセージ位置
         private bool m_bTaskManagerEnable = false;						// Task Managerが有効か.
         private bool m_bLaunchMenu = false;								// 電源ボタンのみ起動時メニューを表示する.
         private bool m_bFakeOffModeEnable = false;						// FakeOffMode有効
@@ -98,9 +98,9 @@ namespace ActiveBackWall
         private bool m_bvDisplayDate = false;							// 表示日付設定
         private bool m_bvDisplayTime = false;							// 表示時刻設定
         private bool m_bvDisplayUserName = false;						// 表示ユーザー設定
-        private int m_bvDisplayTimeSize = 24;						// 表示時刻文字サイズ
-        private int m_bvDisplayDateSize = 12;						// 表示日付文字サイズ
-        private int m_bvDisplayUseNameSize = 10;					// 表示ユーザー文字サイズ
+        private int m_nvDisplayTimeSize = 24;						// 表示時刻文字サイズ
+        private int m_nvDisplayDateSize = 12;						// 表示日付文字サイズ
+        private int m_nvDisplayUseNameSize = 10;					// 表示ユーザー文字サイズ
         private int m_nvDisplayDateY = 0;							// 表示日付位置
         private int m_nvDisplayTimeY = 0;							// 表示時刻位置
         private int m_nvDisplayUserNameY = 0;						// 表示ユーザー位置
@@ -109,9 +109,9 @@ namespace ActiveBackWall
         private bool m_bhDisplayDate = false;							// 表示日付設定
         private bool m_bhDisplayTime = false;							// 表示時刻設定
         private bool m_bhDisplayUserName = false;						// 表示ユーザー設定
-        private int m_strhDisplayTimeSize = 24;						// 表示時刻文字サイズ
-        private int m_strhDisplayDateSize = 12;						// 表示日付文字サイズ
-        private int m_strhDisplayUseNameSize = 10;					// 表示ユーザー文字サイズ
+        private int m_nhDisplayTimeSize = 24;						// 表示時刻文字サイズ
+        private int m_nhDisplayDateSize = 12;						// 表示日付文字サイズ
+        private int m_nhDisplayUseNameSize = 10;					// 表示ユーザー文字サイズ
         private int m_nhDisplayDateY = 0;							// 表示日付位置
         private int m_nhDisplayTimeY = 0;							// 表示時刻位置
         private int m_nhDisplayUserNameY = 0;						// 表示ユーザー位置
@@ -476,30 +476,30 @@ namespace ActiveBackWall
                 //---------------------------------------------
                 // 文字サイズ.
                 //-
-                try { m_bvDisplayTimeSize = Convert.ToInt32(OptionIni.GetString("OPTION", "vDisplayTimeSize")); }					// 時刻表示文字サイズ
-                catch { m_bvDisplayTimeSize = 24; }
+                try { m_nvDisplayTimeSize = Convert.ToInt32(OptionIni.GetString("OPTION", "vDisplayTimeSize")); }					// 時刻表示文字サイズ
+                catch { m_nvDisplayTimeSize = 24; }
 
-                try { m_strhDisplayTimeSize = Convert.ToInt32(OptionIni.GetString("OPTION", "hDisplayTimeSize")); }
-                catch { m_strhDisplayTimeSize = 24; }
+                try { m_nhDisplayTimeSize = Convert.ToInt32(OptionIni.GetString("OPTION", "hDisplayTimeSize")); }
+                catch { m_nhDisplayTimeSize = 24; }
 
-                try { m_bvDisplayDateSize = Convert.ToInt32(OptionIni.GetString("OPTION", "vDisplayDateSize")); }					// 日付表示文字サイズ
-                catch { m_bvDisplayDateSize = 12; }
+                try { m_nvDisplayDateSize = Convert.ToInt32(OptionIni.GetString("OPTION", "vDisplayDateSize")); }					// 日付表示文字サイズ
+                catch { m_nvDisplayDateSize = 12; }
 
-                try { m_strhDisplayDateSize = Convert.ToInt32(OptionIni.GetString("OPTION", "hDisplayDateSize")); }
-                catch { m_strhDisplayDateSize = 12; }
+                try { m_nhDisplayDateSize = Convert.ToInt32(OptionIni.GetString("OPTION", "hDisplayDateSize")); }
+                catch { m_nhDisplayDateSize = 12; }
 
-                try { m_bvDisplayUseNameSize = Convert.ToInt32(OptionIni.GetString("OPTION", "vDisplayUseNameSize")); }				// 使用者表示文字サイズ
-                catch { m_bvDisplayUseNameSize = 10; }
+                try { m_nvDisplayUseNameSize = Convert.ToInt32(OptionIni.GetString("OPTION", "vDisplayUseNameSize")); }				// 使用者表示文字サイズ
+                catch { m_nvDisplayUseNameSize = 10; }
 
-                try { m_strhDisplayUseNameSize = Convert.ToInt32(OptionIni.GetString("OPTION", "hDisplayUseNameSize")); }
-                catch { m_strhDisplayUseNameSize = 10; }
+                try { m_nhDisplayUseNameSize = Convert.ToInt32(OptionIni.GetString("OPTION", "hDisplayUseNameSize")); }
+                catch { m_nhDisplayUseNameSize = 10; }
 
                 // The fallback for action text sizes is 10, not the field's initial 12.
-                try { m_strvActionStringSize = Convert.ToInt32(OptionIni.GetString("OPTION", "vActionStringSize")); }				// 動作メッセージ文字サイズ
-                catch { m_strvActionStringSize = 10; }
+                try { m_nvActionStringSize = Convert.ToInt32(OptionIni.GetString("OPTION", "vActionStringSize")); }				// 動作メッセージ文字サイズ
+                catch { m_nvActionStringSize = 10; }
 
-                try { m_strhActionStringSize = Convert.ToInt32(OptionIni.GetString("OPTION", "hActionStringSize")); }
-                catch { m_strhActionStringSize = 10; }
+                try { m_nhActionStringSize = Convert.ToInt32(OptionIni.GetString("OPTION", "hActionStringSize")); }
+                catch { m_nhActionStringSize = 10; }
 
 
                 //---------------------------------------------
@@ -531,7 +531,7 @@ namespace ActiveBackWall
 
 
                 // フォント(V)+時刻
-                m_vTimeFont = new Font(m_strvDisplayTimeFont, (float)m_bvDisplayTimeSize, FontStyle.Regular);
+                m_vTimeFont = new Font(m_strvDisplayTimeFont, (float)m_nvDisplayTimeSize, FontStyle.Regular);
                 string strvTimeColor = OptionIni.GetString("OPTION", "vDisplayTimeColor");
 
 				if (strvTimeColor.Length == 0)
@@ -554,7 +554,7 @@ namespace ActiveBackWall
 				}
 
                 // フォント(H)+時刻
-                m_hTimeFont = new Font(m_strhDisplayTimeFont, (float)m_strhDisplayTimeSize, FontStyle.Regular);
+                m_hTimeFont = new Font(m_strhDisplayTimeFont, (float)m_nhDisplayTimeSize, FontStyle.Regular);
                 string strhTimeColor = OptionIni.GetString("OPTION", "hDisplayTimeColor");
 
 				if (strhTimeColor.Length == 0)
@@ -574,7 +574,7 @@ namespace ActiveBackWall
 				}
 
                 // フォント(V)+日付
-                m_vDateFont = new Font(m_strvDisplayDateFont, (float)m_bvDisplayDateSize, FontStyle.Regular);
+                m_vDateFont = new Font(m_strvDisplayDateFont, (float)m_nvDisplayDateSize, FontStyle.Regular);
                 string strvDateColor = OptionIni.GetString("OPTION", "vDisplayDateColor");
 
 				if (strvDateColor.Length == 0)
@@ -594,7 +594,7 @@ namespace ActiveBackWall
 				}
 
 				// フォント(H)+日付
-				m_hDateFont = new Font(m_strhDisplayDateFont, (float)m_strhDisplayDateSize, FontStyle.Regular);
+				m_hDateFont = new Font(m_strhDisplayDateFont, (float)m_nhDisplayDateSize, FontStyle.Regular);
 				string strhDateColor = OptionIni.GetString("OPTION", "hDisplayDateColor");
 
 				if (strhDateColor.Length == 0)
@@ -614,7 +614,7 @@ namespace ActiveBackWall
 				}
 
                 // フォント(V)+ユーザー名
-                m_vUserNameFont = new Font(m_strvDisplayUseNameFont, (float)m_bvDisplayUseNameSize, FontStyle.Regular);
+                m_vUserNameFont = new Font(m_strvDisplayUseNameFont, (float)m_nvDisplayUseNameSize, FontStyle.Regular);
                 string strvUsernameColor = OptionIni.GetString("OPTION", "vDisplayUseNameColor");
 
                 if (strvUsernameColor.Length == 0)
@@ -634,7 +634,7 @@ namespace ActiveBackWall
                 }
 
 				// フォント(H)+ユーザー名
-				m_hUserNameFont = new Font(m_strhDisplayUseNameFont, (float)m_strhDisplayUseNameSize, FontStyle.Regular);
+				m_hUserNameFont = new Font(m_strhDisplayUseNameFont, (float)m_nhDisplayUseNameSize, FontStyle.Regular);
 				string strhUsernameColor = OptionIni.GetString("OPTION", "hDisplayUseNameColor");
 
 				if (strhUsernameColor.Length == 0)
@@ -655,7 +655,7 @@ namespace ActiveBackWall
 
 
                 // フォント(V)+アクションメッセージ
-                m_vActionStringFont = new Font(m_strvActionStringFont, (float)m_strvActionStringSize, FontStyle.Regular);
+                m_vActionStringFont = new Font(m_strvActionStringFont, (float)m_nvActionStringSize, FontStyle.Regular);
                 string strvActionStringColor = OptionIni.GetString("OPTION", "vActionStringColor");
 
 				if (strvActionStringColor.Length == 0)
@@ -675,7 +675,7 @@ namespace ActiveBackWall
 				}
 
 				// フォント(H)+アクションメッセージ
-				m_hActionStringFont = new Font(m_strhActionStringFont, (float)m_strhActionStringSize, FontStyle.Regular);
+				m_hActionStringFont = new Font(m_strhActionStringFont, (float)m_nhActionStringSize, FontStyle.Regular);
 				string strhActionStringColor = OptionIni.GetString("OPTION", "hActionStringColor");
 
 				if (strhActionStringColor.Length == 0)
@@ -716,11 +716,11 @@ namespace ActiveBackWall
 				catch { m_nhDisplayUserNameY = 0; }
 
 
-                try { m_strvActionStringY = Convert.ToInt32(OptionIni.GetString("OPTION", "vActionStringY")); }			//  アクションメッセージ位置
-                catch { m_strvActionStringY = 0; }
+                try { m_nvActionStringY = Convert.ToInt32(OptionIni.GetString("OPTION", "vActionStringY")); }			//  アクションメッセージ位置
+                catch { m_nvActionStringY = 0; }
 
-                try { m_strhActionStringY = Convert.ToInt32(OptionIni.GetString("OPTION", "hActionStringY")); }
-                catch { m_strhActionStringY = 0; }
+                try { m_nhActionStringY = Convert.ToInt32(OptionIni.GetString("OPTION", "hActionStringY")); }
+                catch { m_nhActionStringY = 0; }
 
 
 
@@ -2026,7 +2026,7 @@ namespace ActiveBackWall
 							format.FormatFlags = StringFormatFlags.NoWrap;
 							format.Alignment = StringAlignment.Center;			// Horizon
 							format.LineAlignment = StringAlignment.Near;		// Vartical
-							rect.Y = m_strvActionStringY;	// Vertical location forcing
+							rect.Y = m_nvActionStringY;	// Vertical location forcing
 							using (SolidBrush brush = new SolidBrush(m_vActionStringColor))
 								g.DrawString(m_strActionDisplay, m_vActionStringFont, brush, rect, format);
 							format.Dispose();
@@ -2094,7 +2094,7 @@ namespace ActiveBackWall
 							format.FormatFlags = StringFormatFlags.NoWrap;
 							format.Alignment = StringAlignment.Center;			// Horizon
 							format.LineAlignment = StringAlignment.Near;		// Vartical
-							rect.Y = m_strhActionStringY;	// Vertical location forcing
+							rect.Y = m_nhActionStringY;	// Vertical location forcing
 							using (SolidBrush brush = new SolidBrush(m_hActionStringColor))
 								g.DrawString(m_strActionDisplay, m_hActionStringFont, brush, rect, format);
 							format.Dispose();
