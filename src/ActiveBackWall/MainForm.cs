@@ -531,7 +531,7 @@ namespace ActiveBackWall
 
 
                 // フォント(V)+時刻
-                m_vTimeFont = new Font(m_strvDisplayTimeFont, (float)m_nvDisplayTimeSize, FontStyle.Regular);
+                m_vTimeFont = new Font(m_strvDisplayTimeFont, m_nvDisplayTimeSize, FontStyle.Regular);
                 string strvTimeColor = OptionIni.GetString("OPTION", "vDisplayTimeColor");
 
 				if (strvTimeColor.Length == 0)
@@ -554,7 +554,7 @@ namespace ActiveBackWall
 				}
 
                 // フォント(H)+時刻
-                m_hTimeFont = new Font(m_strhDisplayTimeFont, (float)m_nhDisplayTimeSize, FontStyle.Regular);
+                m_hTimeFont = new Font(m_strhDisplayTimeFont, m_nhDisplayTimeSize, FontStyle.Regular);
                 string strhTimeColor = OptionIni.GetString("OPTION", "hDisplayTimeColor");
 
 				if (strhTimeColor.Length == 0)
@@ -574,7 +574,7 @@ namespace ActiveBackWall
 				}
 
                 // フォント(V)+日付
-                m_vDateFont = new Font(m_strvDisplayDateFont, (float)m_nvDisplayDateSize, FontStyle.Regular);
+                m_vDateFont = new Font(m_strvDisplayDateFont, m_nvDisplayDateSize, FontStyle.Regular);
                 string strvDateColor = OptionIni.GetString("OPTION", "vDisplayDateColor");
 
 				if (strvDateColor.Length == 0)
@@ -594,7 +594,7 @@ namespace ActiveBackWall
 				}
 
 				// フォント(H)+日付
-				m_hDateFont = new Font(m_strhDisplayDateFont, (float)m_nhDisplayDateSize, FontStyle.Regular);
+				m_hDateFont = new Font(m_strhDisplayDateFont, m_nhDisplayDateSize, FontStyle.Regular);
 				string strhDateColor = OptionIni.GetString("OPTION", "hDisplayDateColor");
 
 				if (strhDateColor.Length == 0)
@@ -614,7 +614,7 @@ namespace ActiveBackWall
 				}
 
                 // フォント(V)+ユーザー名
-                m_vUserNameFont = new Font(m_strvDisplayUseNameFont, (float)m_nvDisplayUseNameSize, FontStyle.Regular);
+                m_vUserNameFont = new Font(m_strvDisplayUseNameFont, m_nvDisplayUseNameSize, FontStyle.Regular);
                 string strvUsernameColor = OptionIni.GetString("OPTION", "vDisplayUseNameColor");
 
                 if (strvUsernameColor.Length == 0)
@@ -634,7 +634,7 @@ namespace ActiveBackWall
                 }
 
 				// フォント(H)+ユーザー名
-				m_hUserNameFont = new Font(m_strhDisplayUseNameFont, (float)m_nhDisplayUseNameSize, FontStyle.Regular);
+				m_hUserNameFont = new Font(m_strhDisplayUseNameFont, m_nhDisplayUseNameSize, FontStyle.Regular);
 				string strhUsernameColor = OptionIni.GetString("OPTION", "hDisplayUseNameColor");
 
 				if (strhUsernameColor.Length == 0)
@@ -655,7 +655,7 @@ namespace ActiveBackWall
 
 
                 // フォント(V)+アクションメッセージ
-                m_vActionStringFont = new Font(m_strvActionStringFont, (float)m_nvActionStringSize, FontStyle.Regular);
+                m_vActionStringFont = new Font(m_strvActionStringFont, m_nvActionStringSize, FontStyle.Regular);
                 string strvActionStringColor = OptionIni.GetString("OPTION", "vActionStringColor");
 
 				if (strvActionStringColor.Length == 0)
@@ -675,7 +675,7 @@ namespace ActiveBackWall
 				}
 
 				// フォント(H)+アクションメッセージ
-				m_hActionStringFont = new Font(m_strhActionStringFont, (float)m_nhActionStringSize, FontStyle.Regular);
+				m_hActionStringFont = new Font(m_strhActionStringFont, m_nhActionStringSize, FontStyle.Regular);
 				string strhActionStringColor = OptionIni.GetString("OPTION", "hActionStringColor");
 
 				if (strhActionStringColor.Length == 0)
@@ -1482,7 +1482,7 @@ namespace ActiveBackWall
                 case 11:
                     // Only the key-up variant triggers virtual-off. Mode_KeyUP is compared against
                     // lParam here, not used as a key mask.
-                    if (lParam == (int)Mode_KeyUP)
+                    if (lParam == Mode_KeyUP)
                     {
                         //--------------------------
                         // ＰＯＷＥＲキーによるＲＥＢＯＯＴ.
@@ -1493,7 +1493,7 @@ namespace ActiveBackWall
                 case 4:
                     // APO off (0) with security disabled powers the device off. With APO on,
                     // fake-off mode instead puts the cover into virtual-off.
-                    if (Api.SysGetAPO() == 0 && (int)wParam == 4)
+                    if (Api.SysGetAPO() == 0 && wParam == 4)
                     {
                         //--------------------------
                         // 電源ボタンによるＲＥＢＯＯＴ
@@ -1509,7 +1509,7 @@ namespace ActiveBackWall
                             Api.SysPowerOff();
                         }
                     }
-                    else if (m_bFakeOffModeEnable && (int)wParam == 4)
+                    else if (m_bFakeOffModeEnable && wParam == 4)
                     {
                         //--------------------------
                         // 電源ボタンによるＦＡＫＥ状態
