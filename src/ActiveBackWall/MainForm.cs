@@ -1202,7 +1202,7 @@ namespace ActiveBackWall
                                     }
 
                                     // タスクマネージャーに起動を知らせる.
-                                    string WndName = String.Format(@"#NETCF_AGL_PARK_" + System.IO.Path.Combine(strCurrentDir, "ActiveTaskManager.exe"), new object[0]);
+                                    string WndName = String.Format(@"#NETCF_AGL_PARK_" + System.IO.Path.Combine(strCurrentDir, "ActiveTaskManager.exe"));
                                     IntPtr hMessageWndCE = NativeWindowClass.FindWindowMessageWnd(WndName);
                                     if (hMessageWndCE != IntPtr.Zero)
                                     {
@@ -1615,14 +1615,14 @@ namespace ActiveBackWall
             if (nForceEndCounter >= 10)
             {
                 // ActiveMenuとタスクマネージャーを終了させる.
-				string WndName = String.Format(@"#NETCF_AGL_PARK_" + System.IO.Path.Combine(strCurrentDir, "ActiveMenu.exe"), new object[0]);
+				string WndName = String.Format(@"#NETCF_AGL_PARK_" + System.IO.Path.Combine(strCurrentDir, "ActiveMenu.exe"));
                 IntPtr hMessageWnd = NativeWindowClass.FindWindowBaseWnd(WndName);
                 if (hMessageWnd != IntPtr.Zero)
                 {
                     NativeWindowClass.PostMessage(hMessageWnd, NativeWindowClass.WM_CLOSE, 0, 0);
                 }
 
-				string WndName2 = String.Format(@"#NETCF_AGL_PARK_" + System.IO.Path.Combine(strCurrentDir, "ActiveTaskManager.exe"), new object[0]);
+				string WndName2 = String.Format(@"#NETCF_AGL_PARK_" + System.IO.Path.Combine(strCurrentDir, "ActiveTaskManager.exe"));
                 IntPtr hMessageWnd2 = NativeWindowClass.FindWindowBaseWnd(WndName2);
                 if (hMessageWnd2 != IntPtr.Zero)
                 {
@@ -1654,7 +1654,7 @@ namespace ActiveBackWall
             try
             {
                 // ActiveMenuにメニュー起動を知らせる.
-				string WndName = String.Format(@"#NETCF_AGL_PARK_" + System.IO.Path.Combine(strCurrentDir, "ActiveMenu.exe"), new object[0]);
+				string WndName = String.Format(@"#NETCF_AGL_PARK_" + System.IO.Path.Combine(strCurrentDir, "ActiveMenu.exe"));
                 IntPtr hMessageWnd = NativeWindowClass.FindWindowMessageWnd(WndName);
                 if (hMessageWnd != IntPtr.Zero)
                 {
@@ -1935,7 +1935,6 @@ namespace ActiveBackWall
                 // Date, Timeで画像描画をする必要がないか絶えず見続けておく.
                 DateTime oDateTime = NativeWindowClass.GetNowDate();
                 string strDate = oDateTime.ToLongDateString();
-                string strWeek = oDateTime.ToString("ddd");
                 string strTime = oDateTime.ToLongTimeString();
 
                 // The buffer is redrawn only on a forced call or when the time or date text
