@@ -38,15 +38,13 @@ namespace JobLoader
                 localDateTime = localDateTime.ToLocalTime();
                 // Year keeps all four digits, so the result is yyyyMMdd, e.g. 2024-03-07 gives
                 // "20240307".
-                string returnString = localDateTime.Year.ToString("00") + localDateTime.Month.ToString("00") + localDateTime.Day.ToString("00");
-                return returnString;
+                return localDateTime.Year.ToString("00") + localDateTime.Month.ToString("00") + localDateTime.Day.ToString("00");
             }
             else if (strAlias.ToLower() == "time")
             {
                 System.DateTime localDateTime = DateTime.Now.ToLocalTime();
                 // 24-hour HHmmss, e.g. 9:05:03 PM gives "210503".
-                string returnString = localDateTime.Hour.ToString("00") + localDateTime.Minute.ToString("00") + localDateTime.Second.ToString("00");
-                return returnString;
+                return localDateTime.Hour.ToString("00") + localDateTime.Minute.ToString("00") + localDateTime.Second.ToString("00");
             }
             else
             {
